@@ -6,6 +6,10 @@ using TwinCAT.Ads;
 namespace BHMotion {
     public class BeckHoffMotionControl {
         public const bool USE_EVENT_METHOD = true;
+        /// <summary>
+        /// The AMS net id of the PLC that MC_Open connects to.
+        /// </summary>
+        public string AmsNetId = "192.168.1.123.1.1";
         public BeckHoffMotionControl() {
         }
 
@@ -23,7 +27,7 @@ namespace BHMotion {
                     // 851 and 3 uses 854. An index above 3 fails on the 4-element arrays and is
                     // reported as ErrControllerFailed.
                     this.tcClient[iPlcProgram] = new TcAdsClient();
-                    this.tcClient[iPlcProgram].Connect("192.168.1.123.1.1", 851 + iPlcProgram);
+                    this.tcClient[iPlcProgram].Connect(AmsNetId, 851 + iPlcProgram);
                     int num;
                     // One symbol handle per structure per axis is created up front. The per-axis
                     // methods then use the cached handles and do not resolve names on each call.
@@ -53,9 +57,9 @@ namespace BHMotion {
                         this.hGroupSts[iPlcProgram][num] = this.tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.groupSts[{0}]", num));
                     }
                     
-                      // The subscription is made inside the same lock, after all handles exist. It
-                      // always passes no index, so program 0 is used, whatever iPlcProgram is.
-                      this.MC_AxesStateNotificationEx();
+                      // The subscription is made inside the same lock, after all handles exist, on
+                      // this program's client.
+                      this.MC_AxesStateNotificationEx(iPlcProgram);
                 }
             }
             catch (Exception e) {
