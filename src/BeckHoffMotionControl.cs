@@ -1657,8 +1657,9 @@ namespace BHMotion {
             return err[iPlcProgram];
         }
         
-        public int MC_ReadSoftLimitParam(int iAxisId, int iPlcProgram = 0) {
+        public int MC_ReadSoftLimitParam(int iAxisId, out AxisSoftLimit softLmt, int iPlcProgram = 0) {
             lock (locker) {
+                softLmt = new AxisSoftLimit();
                 err[iPlcProgram] = "";
                 if (tcClient[iPlcProgram] == null) {
                     err[iPlcProgram] = "PLC Not Connected!";
@@ -1667,6 +1668,7 @@ namespace BHMotion {
 
                 try {
                     axisSoftLmt[iPlcProgram][iAxisId] = (AxisSoftLimit)tcClient[iPlcProgram].ReadAny(hAxisSoftLmt[iPlcProgram][iAxisId], typeof(AxisSoftLimit));
+                    softLmt = axisSoftLmt[iPlcProgram][iAxisId];
                 }
                 catch (Exception e) {
                     err[iPlcProgram] = e.Message;
