@@ -21,7 +21,6 @@ namespace TwinCAT.Ads {
         StateInfo state = new StateInfo(AdsState.Run, 0);
 
         class Notification {
-            public int Handle;
             public object Owner;
             public string Symbol;
             public int Size;
@@ -103,13 +102,14 @@ namespace TwinCAT.Ads {
         /// </summary>
         internal int AddNotification(object owner, string symbol, int size, Action<byte[]> deliver) {
             Notification n = new Notification { Owner = owner, Symbol = symbol, Size = size, Deliver = deliver };
+            int handle;
             lock (memoryLock) {
-                n.Handle = ++lastHandle;
+                handle = ++lastHandle;
                 n.Last = ReadSymbol(symbol, size);
                 notifications.Add(n);
             }
             deliver(n.Last);
-            return n.Handle;
+            return handle;
         }
 
         internal void RemoveNotifications(object owner) {

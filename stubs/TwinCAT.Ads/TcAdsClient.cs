@@ -16,7 +16,7 @@ namespace TwinCAT.Ads {
         /// Notifications are raised on the thread of the write that caused them, not synchronized
         /// to any other thread.
         /// </summary>
-        public bool Synchronize { get; set; }
+        public bool Synchronize { get; }
 
         public void Connect(string netId, int port) {
             this.netId = netId;
