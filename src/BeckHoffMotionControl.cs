@@ -16,7 +16,11 @@ namespace BHMotion {
         public int MC_Open(int axisCount, int groupCount, int iPlcProgram = 0) {
             try {
                 lock (locker) {
-                    
+                    // An index that is still open is closed first, so its client and handles are
+                    // released before they are replaced.
+                    if (this.tcClient[iPlcProgram] != null)
+                        MC_Close(iPlcProgram);
+
                     // The counts are shared by all program indexes. The last open sets how many
                     // axes and groups every other method loops over. Both must be at most 60 axes
                     // and 10 groups, which are the sizes of the handle arrays.
@@ -74,12 +78,12 @@ namespace BHMotion {
         }
         
         public int MC_Close(int iPlcProgram = 0) {
+            int rt = 0;
             try {
                 lock (locker) {
                     for (int i = 0; i < this.AxisCount; i++) {
                         // Each handle is set back to zero after it is deleted, so calling close
-                        // again skips it. The soft-limit and cam handles and hAxesSts are not
-                        // deleted here.
+                        // again skips it.
                         if (this.hAxisCtrl[iPlcProgram][i] != 0) {
                             this.tcClient[iPlcProgram].DeleteVariableHandle(this.hAxisCtrl[iPlcProgram][i]);
                             this.hAxisCtrl[iPlcProgram][i] = 0;
@@ -100,6 +104,18 @@ namespace BHMotion {
                             this.tcClient[iPlcProgram].DeleteVariableHandle(this.hAxisProbeCtrl[iPlcProgram][i]);
                             this.hAxisProbeCtrl[iPlcProgram][i] = 0;
                         }
+                        if (this.hAxisSoftLmt[iPlcProgram][i] != 0) {
+                            this.tcClient[iPlcProgram].DeleteVariableHandle(this.hAxisSoftLmt[iPlcProgram][i]);
+                            this.hAxisSoftLmt[iPlcProgram][i] = 0;
+                        }
+                        if (this.hAxisCamCtrl[iPlcProgram][i] != 0) {
+                            this.tcClient[iPlcProgram].DeleteVariableHandle(this.hAxisCamCtrl[iPlcProgram][i]);
+                            this.hAxisCamCtrl[iPlcProgram][i] = 0;
+                        }
+                    }
+                    if (this.hAxesSts[iPlcProgram] != 0) {
+                        this.tcClient[iPlcProgram].DeleteVariableHandle(this.hAxesSts[iPlcProgram]);
+                        this.hAxesSts[iPlcProgram] = 0;
                     }
                     for (int j = 0; j < this.GroupCount; j++) {
                         if (this.hGroupCtrl[iPlcProgram][j] != 0) {
@@ -122,20 +138,20 @@ namespace BHMotion {
                 }
             }
             catch (Exception e) {
-                // If any delete throws, the method returns before the disconnect below, so the
-                // client stays open.
+                // If any delete throws, the failure is reported, but the client is still
+                // disconnected below.
                 err[iPlcProgram] = e.Message;
-                return (int)ErrorCode.ErrDeleteVarHandleFailed;
+                rt = (int)ErrorCode.ErrDeleteVarHandleFailed;
             }
-            // The disconnect and dispose run outside the lock, after all handles are released. The
+            // The disconnect and dispose run outside the lock, after the handles are released. The
             // array entry is set to null so that the other methods report
-            // ErrControllerNotConnected.
+            // ErrControllerNotConnected. Disconnecting also ends the status notification.
             if (this.tcClient[iPlcProgram] != null) {
                 this.tcClient[iPlcProgram].Disconnect();
                 this.tcClient[iPlcProgram].Dispose();
                 this.tcClient[iPlcProgram] = null;
             }
-            return 0;
+            return rt;
         }
 
         public int MC_Run(bool bRun, int iPlcProgram = 0) {
@@ -387,13 +403,15 @@ namespace BHMotion {
         }
 
         void adsClient_AdsNotificationEx(object sender, AdsNotificationExEventArgs e) {
-            // This runs on the notification thread and takes no lock. It always stores into slot 0
-            // of axesSts, whichever program sent the update, and then copies the first AxisCount
-            // entries into _localAxisSts. The getters read those entries under locker, so they may
-            // see a copy that is only partly filled.
-            axesSts[0] = (AxesSts)e.Value;
-            for (int i = 0; i < AxisCount; i++) {
-                _localAxisSts[i] = axesSts[0].axisSts[i];
+            // This runs on the notification thread under locker, so the getters and the state 5
+            // marks of the moves never meet a copy that is only partly filled. It always stores
+            // into slot 0 of axesSts, whichever program sent the update, and then copies the first
+            // AxisCount entries into _localAxisSts.
+            lock (locker) {
+                axesSts[0] = (AxesSts)e.Value;
+                for (int i = 0; i < AxisCount; i++) {
+                    _localAxisSts[i] = axesSts[0].axisSts[i];
+                }
             }
         }
 
@@ -1120,19 +1138,23 @@ namespace BHMotion {
             // A handle is created and deleted on every call instead of being cached at open. The
             // single read fills an 8-byte stream, one byte per boolean.
             int inputHandle = tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL_XFC.Input"));
-            AdsStream dataStream = new AdsStream(8);
-            BinaryReader br = new BinaryReader(dataStream);
-            tcClient[iPlcProgram].Read(inputHandle, dataStream);
-            dataStream.Position = 0;
-            bool[] input = new bool[8];
-            for (int i = 0; i < 8; i++) {
-                input[i] = br.ReadBoolean();
+            try {
+                AdsStream dataStream = new AdsStream(8);
+                BinaryReader br = new BinaryReader(dataStream);
+                tcClient[iPlcProgram].Read(inputHandle, dataStream);
+                dataStream.Position = 0;
+                bool[] input = new bool[8];
+                for (int i = 0; i < 8; i++) {
+                    input[i] = br.ReadBoolean();
+                }
+                // Same 64 offset as MC_AxisProbeOn, over the eight booleans read from
+                // GVL_XFC.Input. Only 64 to 71 are in range. Any other value throws here, to the
+                // caller, after the temporary handle made above is deleted.
+                value = input[probeIndex - 64];
             }
-            // Same 64 offset as MC_AxisProbeOn, over the eight booleans read from GVL_XFC.Input.
-            // Only 64 to 71 are in range. Any other value throws here, outside any try, and the
-            // temporary handle made above is then never deleted.
-            value = input[probeIndex - 64];
-            tcClient[iPlcProgram].DeleteVariableHandle(inputHandle);
+            finally {
+                tcClient[iPlcProgram].DeleteVariableHandle(inputHandle);
+            }
             return 0;
         }
 
@@ -1144,13 +1166,15 @@ namespace BHMotion {
             }
 
             try {
-                axisCtrl[iPlcProgram][iAxisId] = (AxisCtrl)tcClient[iPlcProgram].ReadAny(hAxisCtrl[iPlcProgram][iAxisId], typeof(AxisCtrl));
-                // The stop deceleration and jerk are written in the same block as the request. The
-                // short overload below leaves the values already on the controller.
-                axisCtrl[iPlcProgram][iAxisId].bExecuteStop = true;
-                axisCtrl[iPlcProgram][iAxisId].stop_Dec = stopDec;
-                axisCtrl[iPlcProgram][iAxisId].stop_Jerk = stopJerk;
-                tcClient[iPlcProgram].WriteAny(hAxisCtrl[iPlcProgram][iAxisId], axisCtrl[iPlcProgram][iAxisId]);
+                lock (locker) {
+                    axisCtrl[iPlcProgram][iAxisId] = (AxisCtrl)tcClient[iPlcProgram].ReadAny(hAxisCtrl[iPlcProgram][iAxisId], typeof(AxisCtrl));
+                    // The stop deceleration and jerk are written in the same block as the request.
+                    // The short overload below leaves the values already on the controller.
+                    axisCtrl[iPlcProgram][iAxisId].bExecuteStop = true;
+                    axisCtrl[iPlcProgram][iAxisId].stop_Dec = stopDec;
+                    axisCtrl[iPlcProgram][iAxisId].stop_Jerk = stopJerk;
+                    tcClient[iPlcProgram].WriteAny(hAxisCtrl[iPlcProgram][iAxisId], axisCtrl[iPlcProgram][iAxisId]);
+                }
             }
             catch (Exception e) {
                 err[iPlcProgram] = e.Message;
@@ -1166,9 +1190,11 @@ namespace BHMotion {
             }
 
             try {
-                axisCtrl[iPlcProgram][iAxisId] = (AxisCtrl)tcClient[iPlcProgram].ReadAny(hAxisCtrl[iPlcProgram][iAxisId], typeof(AxisCtrl));
-                axisCtrl[iPlcProgram][iAxisId].bExecuteStop = true;
-                tcClient[iPlcProgram].WriteAny(hAxisCtrl[iPlcProgram][iAxisId], axisCtrl[iPlcProgram][iAxisId]);
+                lock (locker) {
+                    axisCtrl[iPlcProgram][iAxisId] = (AxisCtrl)tcClient[iPlcProgram].ReadAny(hAxisCtrl[iPlcProgram][iAxisId], typeof(AxisCtrl));
+                    axisCtrl[iPlcProgram][iAxisId].bExecuteStop = true;
+                    tcClient[iPlcProgram].WriteAny(hAxisCtrl[iPlcProgram][iAxisId], axisCtrl[iPlcProgram][iAxisId]);
+                }
             }
             catch (Exception e) {
                 err[iPlcProgram] = e.Message;
@@ -1466,9 +1492,9 @@ namespace BHMotion {
                         int hOutput = tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.digitOutput[{0}]", iPortIndex));
                         for (int i = 0; i < 3; i++) {
                             tcClient[iPlcProgram].WriteAny(hOutput, bValue);
-                            // The output element is written as a bool but read back as a 4-byte
-                            // int. The comparison with value relies on that read.
-                            v = (int)tcClient[iPlcProgram].ReadAny(hOutput, typeof(int));
+                            // The output element is read back as the one-byte bool it is, so the
+                            // outputs after it do not take part in the comparison with value.
+                            v = (bool)tcClient[iPlcProgram].ReadAny(hOutput, typeof(bool)) ? 1 : 0;
                             if (v == value) {
                                 tcClient[iPlcProgram].DeleteVariableHandle(hOutput);
                                 rt = 0;
@@ -1508,7 +1534,7 @@ namespace BHMotion {
                         // place when the client is missing. Exceptions are retried and the third
                         // one is rethrown.
                         int hOutput = tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.digitOutput[{0}]", iPortIndex));
-                        value = (int)tcClient[iPlcProgram].ReadAny(hOutput, typeof(int));
+                        value = (bool)tcClient[iPlcProgram].ReadAny(hOutput, typeof(bool)) ? 1 : 0;
                         tcClient[iPlcProgram].DeleteVariableHandle(hOutput);
                         rt = 0;
                     }
@@ -1538,7 +1564,7 @@ namespace BHMotion {
                 for (int tryTime1 = 0; tryTime1 < 3; tryTime1++) {
                     try {
                         int hInput = tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.digitInput[{0}]", iPortIndex));
-                        value = (int)tcClient[iPlcProgram].ReadAny(hInput, typeof(int));
+                        value = (bool)tcClient[iPlcProgram].ReadAny(hInput, typeof(bool)) ? 1 : 0;
                         tcClient[iPlcProgram].DeleteVariableHandle(hInput);
                         rt = 0;
                     }
@@ -1736,7 +1762,7 @@ namespace BHMotion {
 
         /// <summary>
         /// Static, so one lock is shared by every instance and every program index. Many group,
-        /// probe, stop and I/O methods do not take it.
+        /// probe and I/O methods do not take it.
         /// </summary>
         private static readonly object locker = new object();
 

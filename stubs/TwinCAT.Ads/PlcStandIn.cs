@@ -7,7 +7,7 @@ using System.Linq;
 namespace TwinCAT.Ads {
     public class PlcStandIn : IDisposable {
         /// <summary>
-        /// The PLC's BOOL arrays, one byte an element whatever type an element is read as.
+        /// The PLC's BOOL arrays, one byte an element.
         /// </summary>
         static readonly string[] BoolArrays = { "GVL.digitInput", "GVL.digitOutput", "GVL_XFC.Input" };
         static readonly Dictionary<string, PlcStandIn> running = new Dictionary<string, PlcStandIn>();
@@ -127,8 +127,9 @@ namespace TwinCAT.Ads {
 
         /// <summary>
         /// X[i] is element i of the array X, whose elements are as long as the value read or
-        /// written, or one byte in a BOOL array. The variable grows to hold the element; a part
-        /// never written reads as zeros.
+        /// written, or one byte in a BOOL array. There, as on the device, a longer value runs on
+        /// over the elements that follow. The variable grows to hold the element; a part never
+        /// written reads as zeros.
         /// </summary>
         void Locate(string symbol, int size, out byte[] bytes, out int offset, out int length) {
             string name = symbol;
@@ -138,9 +139,7 @@ namespace TwinCAT.Ads {
             if (bracket >= 0) {
                 name = symbol.Substring(0, bracket);
                 int index = int.Parse(symbol.Substring(bracket + 1, symbol.IndexOf(']') - bracket - 1));
-                if (BoolArrays.Contains(name))
-                    length = 1;
-                offset = index * length;
+                offset = index * (BoolArrays.Contains(name) ? 1 : length);
             }
             memory.TryGetValue(name, out bytes);
             if (bytes == null || bytes.Length < offset + length) {

@@ -1,6 +1,8 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Threading;
 using BHMotion;
+using TwinCAT.Ads;
 using Xunit;
 using static BHMotion.BeckHoffMotionControl;
 
@@ -239,6 +241,22 @@ namespace BHMotion.Tests {
             AxisCtrl ctrl = Ctrl(1);
             Assert.True(ctrl.bExecuteStop);
             Assert.Equal((500, 50), (ctrl.stop_Dec, ctrl.stop_Jerk));
+
+            // A stop from another thread while a move writes its profile waits for the move, and
+            // is not overwritten by it.
+            Thread stop = null;
+            Plc.AdsNotificationEx += (sender, e) => {
+                if (((AxisParam)e.Value).acc == 9 && stop == null) {
+                    stop = new Thread(() => Mc.MC_AxisStop(0));
+                    stop.Start();
+                    stop.Join(200);
+                }
+            };
+            Plc.AddDeviceNotificationEx("GVL.axisParam[0]", AdsTransMode.OnChange, 10, 5, null, typeof(AxisParam));
+            Assert.Equal(0, Mc.MC_AxisMoveAbs(0, 0, 9, 9, 0, 9, 4));
+            stop.Join();
+            ctrl = Ctrl(0);
+            Assert.True(ctrl.bExecuteMoveAbs && ctrl.bExecuteStop);
         }
 
         [Fact]

@@ -104,6 +104,7 @@ namespace BHMotion.Tests {
         [Fact]
         public void APlcThatGoesAwayAnswersEachCallsOwnFailure() {
             StandIn.Dispose();
+            Assert.Throws<TimeoutException>(() => Mc.MC_SetDoBit(0, 1));
             (ErrorCode, Func<int>)[] calls = {
                 (ErrorCode.ErrStartStopPLCFailed, () => Mc.MC_Run(true)),
                 (ErrorCode.ErrResetPLCFailed, () => Mc.MC_Reset()),
@@ -126,7 +127,6 @@ namespace BHMotion.Tests {
                 AssertFails(code, call());
                 Assert.Contains("No ADS device answers", Mc.MC_GetLastError());
             }
-            Assert.Throws<TimeoutException>(() => Mc.MC_SetDoBit(0, 1));
         }
     }
 }
