@@ -733,10 +733,10 @@ namespace BHMotion {
                         catch (Exception) {
                             axisParam[iPlcProgram][iAxisId] = (AxisParam)tcClient[iPlcProgram].ReadAny(hAxisParam[iPlcProgram][iAxisId], typeof(AxisParam));
                         }
-                        axisParam[iPlcProgram][iAxisId].jerk = (double)jerk;
-                        axisParam[iPlcProgram][iAxisId].acc = (double)acc;
-                        axisParam[iPlcProgram][iAxisId].dec = (double)dec;
-                        axisParam[iPlcProgram][iAxisId].vel = (double)vel;
+                        axisParam[iPlcProgram][iAxisId].jerk = jerk;
+                        axisParam[iPlcProgram][iAxisId].acc = acc;
+                        axisParam[iPlcProgram][iAxisId].dec = dec;
+                        axisParam[iPlcProgram][iAxisId].vel = vel;
                         try {
                             tcClient[iPlcProgram].WriteAny(hAxisParam[iPlcProgram][iAxisId], axisParam[iPlcProgram][iAxisId]);
                         }
@@ -1098,7 +1098,7 @@ namespace BHMotion {
                 // The triggered flag and the captured position are cleared along with turning the
                 // probe off, so a stale trigger is not read by the next MC_AxisGetProbeState.
                 axisProbeCtrl[iPlcProgram][iAxisId].bTriggered = false;
-                axisProbeCtrl[iPlcProgram][iAxisId].TriggeredEncPos = (double)0;
+                axisProbeCtrl[iPlcProgram][iAxisId].TriggeredEncPos = 0;
                 tcClient[iPlcProgram].WriteAny(hAxisProbeCtrl[iPlcProgram][iAxisId], axisProbeCtrl[iPlcProgram][iAxisId]);
             }
             catch (Exception e) {
@@ -1274,11 +1274,11 @@ namespace BHMotion {
             // The parameters are not checked here, and any value is written as given. Exceptions
             // reach the caller.
             groupParam[iPlcProgram][iGroupId] = (GroupParam)tcClient[iPlcProgram].ReadAny(hGroupParam[iPlcProgram][iGroupId], typeof(GroupParam));
-            groupParam[iPlcProgram][iGroupId].acc = (double)acc;
-            groupParam[iPlcProgram][iGroupId].dec = (double)dec;
-            groupParam[iPlcProgram][iGroupId].jerk = (double)jerk;
-            groupParam[iPlcProgram][iGroupId].velLow = (double)velLow;
-            groupParam[iPlcProgram][iGroupId].velHigh = (double)velHigh;
+            groupParam[iPlcProgram][iGroupId].acc = acc;
+            groupParam[iPlcProgram][iGroupId].dec = dec;
+            groupParam[iPlcProgram][iGroupId].jerk = jerk;
+            groupParam[iPlcProgram][iGroupId].velLow = velLow;
+            groupParam[iPlcProgram][iGroupId].velHigh = velHigh;
             tcClient[iPlcProgram].WriteAny(hGroupParam[iPlcProgram][iGroupId], groupParam[iPlcProgram][iGroupId]);
 
             return 0;
@@ -1304,7 +1304,7 @@ namespace BHMotion {
             // A two-element end array leaves EndZ as it was read from the controller. The same
             // rule holds for every Z coordinate in the path methods.
             if (end.Length > 2)
-                groupPath[iPlcProgram][iGroupId].entry[0].EndZ = (double)end[2];
+                groupPath[iPlcProgram][iGroupId].entry[0].EndZ = end[2];
             groupPath[iPlcProgram][iGroupId].entry[0].Vel = groupParam[iPlcProgram][iGroupId].velHigh;
             tcClient[iPlcProgram].WriteAny(hGroupPath[iPlcProgram][iGroupId], groupPath[iPlcProgram][iGroupId]);
 
