@@ -52,7 +52,7 @@ namespace BHMotion {
                         
                         this.axisSts[iPlcProgram][num] = new AxisSts();
                     }
-                    this.hAxesSts[iPlcProgram] = this.tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.axesSts"));
+                    this.hAxesSts[iPlcProgram] = this.tcClient[iPlcProgram].CreateVariableHandle("GVL.axesSts");
                     
                     for (num = 0; num < this.GroupCount; num++) {
                         this.hGroupCtrl[iPlcProgram][num] = this.tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.groupCtrl[{0}]", num));
@@ -1137,7 +1137,7 @@ namespace BHMotion {
 
             // A handle is created and deleted on every call instead of being cached at open. The
             // single read fills an 8-byte stream, one byte per boolean.
-            int inputHandle = tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL_XFC.Input"));
+            int inputHandle = tcClient[iPlcProgram].CreateVariableHandle("GVL_XFC.Input");
             try {
                 AdsStream dataStream = new AdsStream(8);
                 BinaryReader br = new BinaryReader(dataStream);
@@ -1592,7 +1592,7 @@ namespace BHMotion {
             else {
                 for (int tryTime1 = 0; tryTime1 < 3; tryTime1++) {
                     try {
-                        int hInput = tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.digitInput"));
+                        int hInput = tcClient[iPlcProgram].CreateVariableHandle("GVL.digitInput");
                         // The stream is sized to count bytes, one boolean per byte, so count must
                         // not exceed the length of GVL.digitInput. Each byte maps to 1 when
                         // nonzero and to 0 otherwise.
@@ -1630,7 +1630,7 @@ namespace BHMotion {
             else {
                 for (int tryTime1 = 0; tryTime1 < 3; tryTime1++) {
                     try {
-                        int hOutput = tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.digitOutput"));
+                        int hOutput = tcClient[iPlcProgram].CreateVariableHandle("GVL.digitOutput");
                         // Same layout as MC_GetDiValue, but for the output array. count sets both
                         // the read size and the length of the result.
                         AdsStream dataStream = new AdsStream(count);
@@ -1668,11 +1668,11 @@ namespace BHMotion {
             // The marshalled array sizes must match the PLC arrays, and the per-axis caches here
             // are not updated. Errors are not caught here, and temporary handles are used, so the
             // ones cached at open are untouched.
-            int hAxisParam = tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.axisParam"));
+            int hAxisParam = tcClient[iPlcProgram].CreateVariableHandle("GVL.axisParam");
             tcClient[iPlcProgram].WriteAny(hAxisParam, axisParam);
             tcClient[iPlcProgram].DeleteVariableHandle(hAxisParam);
 
-            int hAxisStopParam = tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.axisStopParam"));
+            int hAxisStopParam = tcClient[iPlcProgram].CreateVariableHandle("GVL.axisStopParam");
             tcClient[iPlcProgram].WriteAny(hAxisStopParam, axisStopParam);
             tcClient[iPlcProgram].DeleteVariableHandle(hAxisStopParam);
 
