@@ -1474,7 +1474,7 @@ namespace BHMotion {
             // Only a value of exactly 1 turns the bit on; 0, 2 and -1 all write false. The
             // read-back then compares against the raw value, so for a value such as 2 it never
             // matches and the path that returns success without confirmation is taken.
-            bool bValue = value == 1 ? true : false;
+            bool bValue = value == 1;
             err[iPlcProgram] = "";
             int rt = 0;
             if (tcClient[iPlcProgram] == null) {
@@ -1601,7 +1601,7 @@ namespace BHMotion {
                         tcClient[iPlcProgram].Read(hInput, dataStream);
                         dataStream.Position = 0;
                         for (int i = 0; i < count; i++) {
-                            value[i] = br.ReadBoolean() == true ? 1 : 0;
+                            value[i] = br.ReadBoolean() ? 1 : 0;
                         }
                         tcClient[iPlcProgram].DeleteVariableHandle(hInput);
                         rt = 0;
@@ -1638,7 +1638,7 @@ namespace BHMotion {
                         tcClient[iPlcProgram].Read(hOutput, dataStream);
                         dataStream.Position = 0;
                         for (int i = 0; i < count; i++) {
-                            value[i] = br.ReadBoolean() == true ? 1 : 0;
+                            value[i] = br.ReadBoolean() ? 1 : 0;
                         }
                         tcClient[iPlcProgram].DeleteVariableHandle(hOutput);
                         rt = 0;
