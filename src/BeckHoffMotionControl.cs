@@ -1505,9 +1505,9 @@ namespace BHMotion {
                         tcClient[iPlcProgram].DeleteVariableHandle(hOutput);
                         rt = 0;
                     }
-                    catch (Exception ex) {
+                    catch (Exception) {
                         if (tryTime1 == 2) {
-                            throw (ex);
+                            throw;
                         }
                         continue;
                     }
@@ -1538,9 +1538,9 @@ namespace BHMotion {
                         tcClient[iPlcProgram].DeleteVariableHandle(hOutput);
                         rt = 0;
                     }
-                    catch (Exception ex) {
+                    catch (Exception) {
                         if (tryTime1 == 2) {
-                            throw (ex);
+                            throw;
                         }
                         continue;
                     }
@@ -1568,9 +1568,9 @@ namespace BHMotion {
                         tcClient[iPlcProgram].DeleteVariableHandle(hInput);
                         rt = 0;
                     }
-                    catch (Exception ex) {
+                    catch (Exception) {
                         if (tryTime1 == 2) {
-                            throw (ex);
+                            throw;
                         }
                         continue;
                     }
@@ -1606,9 +1606,9 @@ namespace BHMotion {
                         tcClient[iPlcProgram].DeleteVariableHandle(hInput);
                         rt = 0;
                     }
-                    catch (Exception ex) {
+                    catch (Exception) {
                         if (tryTime1 == 2) {
-                            throw (ex);
+                            throw;
                         }
                         continue;
                     }
@@ -1643,9 +1643,9 @@ namespace BHMotion {
                         tcClient[iPlcProgram].DeleteVariableHandle(hOutput);
                         rt = 0;
                     }
-                    catch (Exception ex) {
+                    catch (Exception) {
                         if (tryTime1 == 2) {
-                            throw (ex);
+                            throw;
                         }
                         continue;
                     }
