@@ -1486,7 +1486,7 @@ namespace BHMotion {
                 // it back up to three times and returns as soon as the read-back matches. If none
                 // of them matches, the handle is still deleted and 0 is returned. Exceptions are
                 // retried, and the third one is rethrown to the caller rather than put into err.
-                for (int tryTime1 = 0; tryTime1 < 3; tryTime1++) {
+                for (int tryTime = 0; tryTime < 3; tryTime++) {
                     try {
                         int v;
                         int hOutput = tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.digitOutput[{0}]", iPortIndex));
@@ -1506,7 +1506,7 @@ namespace BHMotion {
                         rt = 0;
                     }
                     catch (Exception) {
-                        if (tryTime1 == 2) {
+                        if (tryTime == 2) {
                             throw;
                         }
                         continue;
@@ -1528,7 +1528,7 @@ namespace BHMotion {
                 rt = (int)ErrorCode.ErrControllerNotConnected;
             }
             else {
-                for (int tryTime1 = 0; tryTime1 < 3; tryTime1++) {
+                for (int tryTime = 0; tryTime < 3; tryTime++) {
                     try {
                         // Returns the output bit as an int. The -1 set at entry is only left in
                         // place when the client is missing. Exceptions are retried and the third
@@ -1539,7 +1539,7 @@ namespace BHMotion {
                         rt = 0;
                     }
                     catch (Exception) {
-                        if (tryTime1 == 2) {
+                        if (tryTime == 2) {
                             throw;
                         }
                         continue;
@@ -1561,7 +1561,7 @@ namespace BHMotion {
                 rt = (int)ErrorCode.ErrControllerNotConnected;
             }
             else {
-                for (int tryTime1 = 0; tryTime1 < 3; tryTime1++) {
+                for (int tryTime = 0; tryTime < 3; tryTime++) {
                     try {
                         int hInput = tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.digitInput[{0}]", iPortIndex));
                         value = (bool)tcClient[iPlcProgram].ReadAny(hInput, typeof(bool)) ? 1 : 0;
@@ -1569,7 +1569,7 @@ namespace BHMotion {
                         rt = 0;
                     }
                     catch (Exception) {
-                        if (tryTime1 == 2) {
+                        if (tryTime == 2) {
                             throw;
                         }
                         continue;
@@ -1590,7 +1590,7 @@ namespace BHMotion {
                 rt = (int)ErrorCode.ErrControllerNotConnected;
             }
             else {
-                for (int tryTime1 = 0; tryTime1 < 3; tryTime1++) {
+                for (int tryTime = 0; tryTime < 3; tryTime++) {
                     try {
                         int hInput = tcClient[iPlcProgram].CreateVariableHandle("GVL.digitInput");
                         // The stream is sized to count bytes, one boolean per byte, so count must
@@ -1607,7 +1607,7 @@ namespace BHMotion {
                         rt = 0;
                     }
                     catch (Exception) {
-                        if (tryTime1 == 2) {
+                        if (tryTime == 2) {
                             throw;
                         }
                         continue;
@@ -1628,7 +1628,7 @@ namespace BHMotion {
                 rt = (int)ErrorCode.ErrControllerNotConnected;
             }
             else {
-                for (int tryTime1 = 0; tryTime1 < 3; tryTime1++) {
+                for (int tryTime = 0; tryTime < 3; tryTime++) {
                     try {
                         int hOutput = tcClient[iPlcProgram].CreateVariableHandle("GVL.digitOutput");
                         // Same layout as MC_GetDiValue, but for the output array. count sets both
@@ -1644,7 +1644,7 @@ namespace BHMotion {
                         rt = 0;
                     }
                     catch (Exception) {
-                        if (tryTime1 == 2) {
+                        if (tryTime == 2) {
                             throw;
                         }
                         continue;
