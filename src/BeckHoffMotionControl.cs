@@ -32,33 +32,32 @@ namespace BHMotion {
                     // reported as ErrControllerFailed.
                     this.tcClient[iPlcProgram] = new TcAdsClient();
                     this.tcClient[iPlcProgram].Connect(AmsNetId, 851 + iPlcProgram);
-                    int num;
                     // One symbol handle per structure per axis is created up front. The per-axis
                     // methods then use the cached handles and do not resolve names on each call.
-                    for (num = 0; num < this.AxisCount; num++) {
-                        this.hAxisCtrl[iPlcProgram][num] = this.tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.axisCtrl[{0}]", num));
-                        this.hAxisParam[iPlcProgram][num] = this.tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.axisParam[{0}]", num));
-                        this.hAxisStopParam[iPlcProgram][num] = this.tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.axisStopParam[{0}]", num));
-                        this.hAxisSts[iPlcProgram][num] = this.tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.axisSts[{0}]", num));                        
-                        this.hAxisProbeCtrl[iPlcProgram][num] = this.tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.axisProbeCtrl[{0}]", num));
-                        this.hAxisSoftLmt[iPlcProgram][num] = this.tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.softLimitCtrl[{0}]", num));
-                        this.hAxisCamCtrl[iPlcProgram][num] = this.tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.axisCamCtrl[{0}]", num));
+                    for (int i = 0; i < this.AxisCount; i++) {
+                        this.hAxisCtrl[iPlcProgram][i] = this.tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.axisCtrl[{0}]", i));
+                        this.hAxisParam[iPlcProgram][i] = this.tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.axisParam[{0}]", i));
+                        this.hAxisStopParam[iPlcProgram][i] = this.tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.axisStopParam[{0}]", i));
+                        this.hAxisSts[iPlcProgram][i] = this.tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.axisSts[{0}]", i));                        
+                        this.hAxisProbeCtrl[iPlcProgram][i] = this.tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.axisProbeCtrl[{0}]", i));
+                        this.hAxisSoftLmt[iPlcProgram][i] = this.tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.softLimitCtrl[{0}]", i));
+                        this.hAxisCamCtrl[iPlcProgram][i] = this.tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.axisCamCtrl[{0}]", i));
                         
                         // Fresh cache objects are created so that later methods can read their
                         // fields, such as the parameter comparison in the move methods, before
                         // anything has been read from the controller.
-                        this.axisParam[iPlcProgram][num] = new AxisParam();
-                        this.axisCtrl[iPlcProgram][num] = new AxisCtrl();
+                        this.axisParam[iPlcProgram][i] = new AxisParam();
+                        this.axisCtrl[iPlcProgram][i] = new AxisCtrl();
                         
-                        this.axisSts[iPlcProgram][num] = new AxisSts();
+                        this.axisSts[iPlcProgram][i] = new AxisSts();
                     }
                     this.hAxesSts[iPlcProgram] = this.tcClient[iPlcProgram].CreateVariableHandle("GVL.axesSts");
                     
-                    for (num = 0; num < this.GroupCount; num++) {
-                        this.hGroupCtrl[iPlcProgram][num] = this.tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.groupCtrl[{0}]", num));
-                        this.hGroupParam[iPlcProgram][num] = this.tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.groupParam[{0}]", num));
-                        this.hGroupPath[iPlcProgram][num] = this.tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.groupPath[{0}]", num));
-                        this.hGroupSts[iPlcProgram][num] = this.tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.groupSts[{0}]", num));
+                    for (int j = 0; j < this.GroupCount; j++) {
+                        this.hGroupCtrl[iPlcProgram][j] = this.tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.groupCtrl[{0}]", j));
+                        this.hGroupParam[iPlcProgram][j] = this.tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.groupParam[{0}]", j));
+                        this.hGroupPath[iPlcProgram][j] = this.tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.groupPath[{0}]", j));
+                        this.hGroupSts[iPlcProgram][j] = this.tcClient[iPlcProgram].CreateVariableHandle(string.Format("GVL.groupSts[{0}]", j));
                     }
                     
                       // The subscription is made inside the same lock, after all handles exist, on
