@@ -395,7 +395,6 @@ namespace BHMotion {
             // class reads bSynchronize.
             bSynchronize = tcClient[iPlcProgram].Synchronize;
             notificationHandles = new ArrayList();
-            notificationHandles.Clear();
             notificationHandles.Add(tcClient[iPlcProgram].AddDeviceNotificationEx(
                             "GVL.axesSts", AdsTransMode.OnChange, 10, 5, axesSts[iPlcProgram], typeof(AxesSts)));
             return 0;
@@ -447,7 +446,6 @@ namespace BHMotion {
                     state.motionSts = 0;
                     state.actPos = axisSts[iPlcProgram][iAxisId].actPos;
                     state.cmdPos = axisSts[iPlcProgram][iAxisId].cmdPos;
-                    state.ioSts = axisSts[iPlcProgram][iAxisId].motionIOSts;
                     state.targetPos = axisSts[iPlcProgram][iAxisId].targetPos;
                 }
                 catch (Exception e) {
