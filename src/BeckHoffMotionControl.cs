@@ -637,7 +637,7 @@ namespace BHMotion {
         public long GetTimeSpam() {
             // Milliseconds since the Unix epoch in UTC. Two commands issued within the same
             // millisecond carry the same stamp.
-            return Convert.ToInt64((DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalMilliseconds);
+            return Convert.ToInt64((DateTime.UtcNow - DateTime.UnixEpoch).TotalMilliseconds);
         }
 
         public int MC_AxisMoveRel(int iAxisId, double pos, int iPlcProgram = 0) {
